@@ -1,0 +1,3 @@
+namespace IxriZo.Contracts.Common;
+
+public record PagedResponse<T>(IReadOnlyList<T> Items, int Page, int PageSize, int TotalCount);

@@ -1,0 +1,3 @@
+namespace IxriZo.Contracts.Devices;
+
+public record DeactivateDeviceRequest(string LicenseKey, Guid DeviceId);

@@ -1,0 +1,8 @@
+namespace IxriZo.Contracts.Licensing;
+
+public record ActivationHistoryEntryResponse(
+    Guid     ActivationId,
+    Guid     DeviceId,
+    DateTime ActivatedAt,
+    DateTime? DeactivatedAt,
+    string   Status);

@@ -1,0 +1,3 @@
+namespace IxriZo.Contracts.Licensing;
+
+public record TransferLicenseRequest(Guid NewCustomerId);

@@ -1,0 +1,3 @@
+namespace IxriZo.Contracts.Licensing;
+
+public record ValidateLicenseRequest(string LicenseKey, string? ProductCode = null);

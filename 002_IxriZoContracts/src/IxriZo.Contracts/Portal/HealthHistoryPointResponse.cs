@@ -1,0 +1,5 @@
+using System;
+
+namespace IxriZo.Contracts.Portal;
+
+public record HealthHistoryPointResponse(DateTime CompletedAtUtc, int HealthScore);

@@ -1,0 +1,3 @@
+namespace IxriZo.Contracts.Refunds;
+
+public record ReviewRefundRequest(string Status, string Notes);
