@@ -1,0 +1,10 @@
+namespace IxriZo.ScanEngine.Models;
+
+public enum ScanStatus
+{
+    Info,
+    Healthy,
+    Warning,
+    Critical,
+    Error
+}
