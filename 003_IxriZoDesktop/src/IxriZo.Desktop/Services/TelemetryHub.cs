@@ -87,9 +87,9 @@ public partial class TelemetryHub : ObservableObject, ITelemetryHub, IDisposable
             var defenderStatus = securityChecks.FirstOrDefault(c => c.Name == "Windows Defender")?.Status;
             bool? realTimeOn = defenderStatus switch
             {
-                ScanStatus.Good => true,
-                ScanStatus.Alert => false,
-                ScanStatus.Issue => false,
+                ScanStatus.Healthy => true,
+                ScanStatus.Warning => false,
+                ScanStatus.Critical => false,
                 _ => null
             };
 
