@@ -1,0 +1,5 @@
+namespace IxriZo.Desktop.Licensing;
+
+public interface ILicenseService
+{
+}

@@ -1,0 +1,7 @@
+namespace IxriZo.Desktop.Models;
+
+public enum HealthTimelineEntryKind
+{
+    Scan,
+    SystemEvent
+}

@@ -1,0 +1,6 @@
+namespace IxriZo.Desktop.Services.Interfaces;
+
+public interface IAdminPrivilegeService
+{
+    bool IsRunningAsAdministrator();
+}

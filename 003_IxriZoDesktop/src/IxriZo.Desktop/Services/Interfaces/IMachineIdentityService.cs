@@ -1,0 +1,6 @@
+namespace IxriZo.Desktop.Services.Interfaces;
+
+public interface IMachineIdentityService
+{
+    string GetAppVersion();
+}

@@ -1,0 +1,5 @@
+namespace IxriZo.Desktop.Services.Interfaces;
+
+public interface IPrivacyCleanupService
+{
+}
