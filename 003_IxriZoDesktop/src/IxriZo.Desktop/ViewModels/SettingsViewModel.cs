@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace IxriZo.Desktop.ViewModels;
+
+public class SettingsViewModel : ObservableObject
+{
+}
