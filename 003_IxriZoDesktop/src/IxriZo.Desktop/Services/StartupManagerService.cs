@@ -38,12 +38,21 @@ public class StartupManagerService : IStartupManagerService
         IStartupApplicationsProvider startupApplicationsProvider,
         IAdminPrivilegeService adminPrivilegeService,
         ILogger<StartupManagerService> logger)
+        : this(startupApplicationsProvider, adminPrivilegeService, logger,
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Wise Cleaner"))
+    {
+    }
+
+    internal StartupManagerService(
+        IStartupApplicationsProvider startupApplicationsProvider,
+        IAdminPrivilegeService adminPrivilegeService,
+        ILogger<StartupManagerService> logger,
+        string localAppDataDir)
     {
         _startupApplicationsProvider = startupApplicationsProvider;
         _adminPrivilegeService = adminPrivilegeService;
         _logger = logger;
 
-        var localAppDataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Wise Cleaner");
         Directory.CreateDirectory(localAppDataDir);
         _backupFilePath = Path.Combine(localAppDataDir, "disabled-startup-items.json");
         _backupShortcutsDirectory = Path.Combine(localAppDataDir, "DisabledStartupShortcuts");
