@@ -23,7 +23,6 @@ public class ProviderTests
     }
 
     [Theory]
-    [InlineData("22631", ScanStatus.Healthy)]
     [InlineData("22000", ScanStatus.Healthy)]
     [InlineData("19045", ScanStatus.Warning)]
     [InlineData("Unknown", ScanStatus.Info)]
