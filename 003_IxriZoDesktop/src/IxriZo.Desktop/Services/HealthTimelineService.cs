@@ -90,7 +90,7 @@ namespace IxriZo.Desktop.Services
                         Kind = HealthTimelineEntryKind.SystemEvent,
                         Title = $"{record.LevelDisplayName}: {record.ProviderName}",
                         Detail = description,
-                        IsSevere = record.Level == 2, // 2 = Error; Critical is 1.
+                        IsSevere = record.Level is 1 or 2, // 1 = Critical, 2 = Error.
                     });
                 }
             }
