@@ -61,7 +61,10 @@ namespace IxriZo.Desktop.Services
             var query = new EventLogQuery(
                 "System",
                 PathType.LogName,
-                $"*[System[(Level=1 or Level=2 or Level=3) and TimeCreated[timediff(@SystemTime) <= {lookbackMilliseconds}]]]");
+                $"*[System[(Level=1 or Level=2 or Level=3) and TimeCreated[timediff(@SystemTime) <= {lookbackMilliseconds}]]]")
+            {
+                ReverseDirection = true, // newest first, so the cap keeps the most recent events
+            };
 
             using var reader = new EventLogReader(query);
             var results = new List<HealthTimelineEntry>();
