@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging.Abstractions;
 using IxriZo.Desktop.Models;
 using IxriZo.Desktop.Services;
+using IxriZo.Desktop.Services.Interfaces;
 using IxriZo.ScanEngine.Providers;
 
 namespace IxriZo.Tests.Desktop;
@@ -39,5 +40,46 @@ public class StartupManagerTests
         Assert.True(enabled.Succeeded, enabled.Message);
         Assert.Equal("shortcut", File.ReadAllText(shortcut));
         Assert.DoesNotContain(await service.GetItemsAsync(), item => item.Name == "Notes" && !item.IsEnabled);
+    }
+
+    [Fact]
+    public async Task ShortcutsOfOneNameInTheUserAndAllUsersFolders_AreEachRestoredToTheirOwnFolder()
+    {
+        using var appData = new TempDirectory();
+        using var userFolder = new TempDirectory();
+        using var allUsersFolder = new TempDirectory();
+        var userShortcut = userFolder.File("Notes.lnk", "user");
+        var allUsersShortcut = allUsersFolder.File("Notes.lnk", "all users");
+        var service = CreateService(appData.Path, new Administrator());
+
+        Assert.True((await service.DisableAsync(FolderItem(userShortcut, StartupSourceKind.CurrentUserFolder))).Succeeded);
+        Assert.True((await service.DisableAsync(FolderItem(allUsersShortcut, StartupSourceKind.AllUsersFolder))).Succeeded);
+        foreach (var item in (await service.GetItemsAsync()).Where(item => !item.IsEnabled))
+        {
+            Assert.True((await service.EnableAsync(item)).Succeeded);
+        }
+
+        Assert.Equal("user", File.ReadAllText(userShortcut));
+        Assert.Equal("all users", File.ReadAllText(allUsersShortcut));
+    }
+
+    private static StartupManagerService CreateService(string appDataPath, IAdminPrivilegeService adminPrivilegeService) => new(
+        new StartupApplicationsProvider(NullLogger<StartupApplicationsProvider>.Instance),
+        adminPrivilegeService,
+        NullLogger<StartupManagerService>.Instance,
+        appDataPath);
+
+    private static ManagedStartupItem FolderItem(string path, StartupSourceKind sourceKind) => new()
+    {
+        Name = Path.GetFileNameWithoutExtension(path),
+        Command = path,
+        SourceLabel = sourceKind.ToString(),
+        SourceKind = sourceKind,
+        IsEnabled = true
+    };
+
+    private sealed class Administrator : IAdminPrivilegeService
+    {
+        public bool IsRunningAsAdministrator() => true;
     }
 }

@@ -117,7 +117,7 @@ public class StartupManagerService : IStartupManagerService
                     // item.Command is the full path to the original shortcut/file in the
                     // Startup folder; moving it stashes it away from Windows' view of the
                     // folder rather than deleting it.
-                    var stashedPath = Path.Combine(_backupShortcutsDirectory, Path.GetFileName(item.Command));
+                    var stashedPath = Path.Combine(_backupShortcutsDirectory, $"{item.SourceKind}-{Path.GetFileName(item.Command)}");
                     File.Move(item.Command, stashedPath, overwrite: true);
                 }
                 else
@@ -172,7 +172,7 @@ public class StartupManagerService : IStartupManagerService
             {
                 if (IsFolderKind(item.SourceKind))
                 {
-                    var stashedPath = Path.Combine(_backupShortcutsDirectory, Path.GetFileName(item.Command));
+                    var stashedPath = Path.Combine(_backupShortcutsDirectory, $"{item.SourceKind}-{Path.GetFileName(item.Command)}");
                     if (File.Exists(stashedPath))
                     {
                         File.Move(stashedPath, item.Command, overwrite: true);
