@@ -63,6 +63,23 @@ public class StartupManagerTests
         Assert.Equal("all users", File.ReadAllText(allUsersShortcut));
     }
 
+    [Fact]
+    public async Task UnreadableBackupFile_FailsTheDisable_KeepingTheFileAndTheShortcut()
+    {
+        using var appData = new TempDirectory();
+        using var startupFolder = new TempDirectory();
+        var shortcut = startupFolder.File("Notes.lnk", "shortcut");
+        const string truncatedBackup = "[{\"Name\":\"Old\",\"Command\":";
+        var backupFile = appData.File("disabled-startup-items.json", truncatedBackup);
+        var service = CreateService(appData.Path, new AdminPrivilegeService());
+
+        var disabled = await service.DisableAsync(FolderItem(shortcut, StartupSourceKind.CurrentUserFolder));
+
+        Assert.False(disabled.Succeeded);
+        Assert.Equal(truncatedBackup, File.ReadAllText(backupFile));
+        Assert.Equal("shortcut", File.ReadAllText(shortcut));
+    }
+
     private static StartupManagerService CreateService(string appDataPath, IAdminPrivilegeService adminPrivilegeService) => new(
         new StartupApplicationsProvider(NullLogger<StartupApplicationsProvider>.Instance),
         adminPrivilegeService,

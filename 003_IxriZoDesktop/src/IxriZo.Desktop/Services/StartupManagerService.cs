@@ -110,6 +110,7 @@ public class StartupManagerService : IStartupManagerService
 
             try
             {
+                var backups = LoadBackups(fallBackToEmpty: false);
                 if (IsFolderKind(item.SourceKind))
                 {
                     Directory.CreateDirectory(_backupShortcutsDirectory);
@@ -127,7 +128,6 @@ public class StartupManagerService : IStartupManagerService
                     key?.DeleteValue(item.Name, throwOnMissingValue: false);
                 }
 
-                var backups = LoadBackups();
                 backups.RemoveAll(b => b.Name == item.Name && b.SourceKind == item.SourceKind);
                 backups.Add(new DisabledStartupRecord
                 {
@@ -170,6 +170,7 @@ public class StartupManagerService : IStartupManagerService
 
             try
             {
+                var backups = LoadBackups(fallBackToEmpty: false);
                 if (IsFolderKind(item.SourceKind))
                 {
                     var stashedPath = Path.Combine(_backupShortcutsDirectory, $"{item.SourceKind}-{Path.GetFileName(item.Command)}");
@@ -185,7 +186,6 @@ public class StartupManagerService : IStartupManagerService
                     key.SetValue(item.Name, item.Command);
                 }
 
-                var backups = LoadBackups();
                 backups.RemoveAll(b => b.Name == item.Name && b.SourceKind == item.SourceKind);
                 SaveBackups(backups);
 
@@ -252,7 +252,9 @@ public class StartupManagerService : IStartupManagerService
         _ => "Unknown"
     };
 
-    private List<DisabledStartupRecord> LoadBackups()
+    // The toggles don't fall back to an empty list: saving it would erase the records of a file
+    // that is only corrupt or briefly unreadable.
+    private List<DisabledStartupRecord> LoadBackups(bool fallBackToEmpty = true)
     {
         try
         {
@@ -264,7 +266,7 @@ public class StartupManagerService : IStartupManagerService
             var json = File.ReadAllText(_backupFilePath);
             return System.Text.Json.JsonSerializer.Deserialize<List<DisabledStartupRecord>>(json) ?? new List<DisabledStartupRecord>();
         }
-        catch (Exception exception)
+        catch (Exception exception) when (fallBackToEmpty)
         {
             _logger.LogWarning(exception, "Could not read the disabled-startup-items backup file.");
             return new List<DisabledStartupRecord>();
