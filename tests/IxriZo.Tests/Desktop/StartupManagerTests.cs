@@ -14,11 +14,7 @@ public class StartupManagerTests
         using var appData = new TempDirectory();
         using var startupFolder = new TempDirectory();
         var shortcut = startupFolder.File("Notes.lnk", "shortcut");
-        var service = new StartupManagerService(
-            new StartupApplicationsProvider(NullLogger<StartupApplicationsProvider>.Instance),
-            new AdminPrivilegeService(),
-            NullLogger<StartupManagerService>.Instance,
-            appData.Path);
+        var service = CreateService(appData.Path, new AdminPrivilegeService());
 
         var disabled = await service.DisableAsync(new ManagedStartupItem
         {
